@@ -1,5 +1,5 @@
 using BepInEx.Configuration;
-using I18n;
+using static Worldwright.I18n;
 using ModSettingsMenu.Api;
 
 namespace Worldwright;

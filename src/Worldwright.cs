@@ -6,7 +6,7 @@ using Worldwright.Configuration;
 
 namespace Worldwright;
 
-[BepInPlugin(ModMetadata.Id, ModMetadata.Name, ModMetadata.Version)]
+[BepInPlugin(PluginInfo.PLUGIN_GUID, PluginInfo.PLUGIN_NAME, PluginInfo.PLUGIN_VERSION)]
 [BepInDependency("IxtaVex.Romestead.ModSettingsMenu", BepInDependency.DependencyFlags.SoftDependency)]
 [BepInDependency("IxtaVex.Romestead.LocalizationAPI", BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Worldwright : BasePlugin
@@ -37,27 +37,27 @@ public sealed class Worldwright : BasePlugin
         try
         {
             Logger.LogInfo($"=============================================");
-            Logger.LogInfo($"{ModMetadata.Name} initializing...");
-            Logger.LogInfo($"Author: {ModMetadata.Author}({ModMetadata.Url})");
+            Logger.LogInfo($"{PluginInfo.PLUGIN_NAME} initializing...");
+            Logger.LogInfo($"Author: {PluginInfo.PLUGIN_AUTHOR}({PluginInfo.PLUGIN_AUTHOR_URL})");
 
             // Load localization and config
-            I18n.L.RegisterJson(Path.Combine(Paths.PluginPath, ModMetadata.Name, "Localization.json"));
+            I18n.L.RegisterJson(Path.Combine(Paths.PluginPath, PluginInfo.PLUGIN_NAME, "Localization.json"));
             // Config must be initialised before patching, since the patches read
             // ConfigManager.Active as soon as they run.
             ConfigManager.Init(Config);
             ModSettingsMenuRegistration.Register(Config);
 
             // Apply Harmony patches
-            _harmony = new Harmony(ModMetadata.Id);
+            _harmony = new Harmony(PluginInfo.PLUGIN_GUID);
             // Patching comes last so no patch can fire before localization and config are ready.
             _harmony.PatchAll(System.Reflection.Assembly.GetExecutingAssembly());
 
-            Logger.LogInfo($"{ModMetadata.Name} initialized.");
+            Logger.LogInfo($"{PluginInfo.PLUGIN_NAME} initialized.");
             Logger.LogInfo($"=============================================");
         }
         catch (System.Exception ex)
         {
-            Logger.LogError($"{ModMetadata.Name} initialization error: {ex.Message}\n{ex.StackTrace}");
+            Logger.LogError($"{PluginInfo.PLUGIN_NAME} initialization error: {ex.Message}\n{ex.StackTrace}");
         }
     }
 }

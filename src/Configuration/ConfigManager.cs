@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using I18n;
+using static Worldwright.I18n;
 using ModSettingsMenu.Api;
 
 namespace Worldwright.Configuration;

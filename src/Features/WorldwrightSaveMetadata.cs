@@ -8,7 +8,7 @@ using Candide.CandideUI;
 using Candide.CandideUI.Components;
 using Candide.Graphics;
 using CandideServer;
-using I18n;
+using static Worldwright.I18n;
 using Worldwright.Configuration;
 
 namespace Worldwright.Features;

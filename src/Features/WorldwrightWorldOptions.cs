@@ -1,7 +1,7 @@
 using Candide.CandideUI;
 using CandideServer.Game;
 using System.Runtime.CompilerServices;
-using I18n;
+using static Worldwright.I18n;
 using Worldwright.Configuration;
 
 namespace Worldwright.Features;
