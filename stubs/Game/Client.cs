@@ -98,19 +98,20 @@ namespace Candide.MainMenu.Ui.Steps
         private readonly CandideVerticalStackPanel _createMenuPanel = new();
         private readonly CandideIconLabelButton _saveBtn = new() { Text = "Create" };
         private readonly CandideIconLabelButton _backButton = new() { Text = "Back" };
-        private readonly int _worldSize;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public CreateWorldWindow(string worldName, int seed, int worldSize)
+        public CreateWorldWindow()
         {
-            _gameDescription = new GameDescription { Name = worldName, Seed = seed };
-            _worldSize = worldSize;
-            _createMenuPanel.AddChild(new CandideTextLabel { Text = worldName });
+            _gameDescription = new GameDescription { Name = "New World", Seed = Environment.TickCount };
+            _createMenuPanel.AddChild(new CandideTextLabel { Text = "Create world" });
             _createMenuPanel.AddChild(_saveBtn);
             _createMenuPanel.AddChild(_backButton);
             MainPanel.AddChild(_createMenuPanel);
         }
 
+        public string WorldName { get => _gameDescription.Name; set => _gameDescription.Name = value; }
+        public int Seed { get => _gameDescription.Seed; set => _gameDescription.Seed = value; }
+        public int WorldSize { get; set; } = 160;
         public CandideVerticalStackPanel MainPanel { get; } = new();
         public int? Width { get; set; } = 420;
         public int? MaxHeight { get; set; } = 520;
@@ -121,7 +122,7 @@ namespace Candide.MainMenu.Ui.Steps
         public void OnSaveClicked()
         {
             ShowGeneratingUi();
-            var config = WorldGenerationManager.CreateGameConfig(_gameDescription.Seed, _worldSize);
+            var config = WorldGenerationManager.CreateGameConfig(_gameDescription.Seed, WorldSize);
             Generator = new WorldGenerator();
             Generator.Generate(config);
             FinishGenerating();

@@ -200,7 +200,7 @@ namespace CandideServer.World.Generation
         public void Generate(GameConfig config)
         {
             GenerateBiomes(config);
-            GenerateTiles();
+            GenerateTiles(config);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -274,7 +274,7 @@ namespace CandideServer.World.Generation
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void GenerateTiles()
+        public void GenerateTiles(GameConfig config)
         {
             var tiles = new WorldTile[Width, Height];
             var biomeIds = new string[Width, Height];
