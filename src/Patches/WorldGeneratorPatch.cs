@@ -15,7 +15,7 @@ internal static class WorldGeneratorBiomesPatch
     private static bool Prefix(WorldGenerator __instance, GameConfig config)
     {
         if (!ConfigManager.Active
-            || WorldwrightWorldOptions.Get(config).ForGeneration().Preset != ConfigManager.WorldPreset.Superflat)
+            || WorldwrightWorldOptions.Get(config).Preset != ConfigManager.WorldPreset.Superflat)
             return true;
 
         WorldwrightGenerator.Generate(__instance, config);

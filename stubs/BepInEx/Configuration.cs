@@ -36,7 +36,6 @@ namespace BepInEx.Configuration
         public string Section { get; } = section;
         public string Key { get; } = key;
         public ConfigDescription Description { get; } = description;
-        public abstract Type SettingType { get; }
         public abstract string Serialized { get; }
     }
 
@@ -52,7 +51,6 @@ namespace BepInEx.Configuration
         }
 
         public T DefaultValue { get; }
-        public override Type SettingType => typeof(T);
         public override string Serialized => Convert.ToString(_value, CultureInfo.InvariantCulture);
 
         public T Value

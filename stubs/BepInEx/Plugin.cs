@@ -31,9 +31,6 @@ namespace BepInEx
     {
         /// <summary>Plug-ins folder, which holds each plug-in's assembly and data folder; set by the loader.</summary>
         public static string PluginPath { get; internal set; } = "";
-
-        /// <summary>Folder that holds the plug-ins' config files; set by the loader.</summary>
-        public static string ConfigPath { get; internal set; } = "";
     }
 
     /// <summary>
@@ -47,7 +44,6 @@ namespace BepInEx
             var info = pluginType.GetCustomAttribute<BepInPlugin>()
                 ?? throw new InvalidOperationException($"{pluginType} has no BepInPlugin attribute");
             Paths.PluginPath = Path.GetDirectoryName(pluginType.Assembly.Location);
-            Paths.ConfigPath = configPath;
             var plugin = (NET.Common.BasePlugin)Activator.CreateInstance(pluginType);
             plugin.Config = new ConfigFile(Path.Combine(configPath, info.GUID + ".cfg"));
             plugin.Log = new ManualLogSource(info.Name);

@@ -30,7 +30,7 @@ namespace RomesteadLocalizationAPI.Api
         public static RomesteadLocalizer For(string modId)
         {
             if (!Localizers.TryGetValue(modId, out var localizer))
-                Localizers[modId] = localizer = new RomesteadLocalizer(modId);
+                Localizers[modId] = localizer = new RomesteadLocalizer();
             return localizer;
         }
     }
@@ -39,9 +39,10 @@ namespace RomesteadLocalizationAPI.Api
     {
         private readonly Dictionary<string, Dictionary<string, string>> _texts = new(StringComparer.OrdinalIgnoreCase);
 
-        internal RomesteadLocalizer(string modId) => ModId = modId;
+        internal RomesteadLocalizer()
+        {
+        }
 
-        public string ModId { get; }
         public string CurrentLocale => RomesteadLocalization.CurrentLocale;
 
         /// <summary>Reads {"locale": {"key": "text"}}; keys of a later file replace earlier ones.</summary>

@@ -32,8 +32,6 @@ namespace ModSettingsMenu.Api
         /// <summary>Raised when the menu asks every mod to register again, e.g. after a locale change.</summary>
         public static event Action RefreshRequested;
 
-        public static IReadOnlyCollection<ModSettingsRegistration> All => Registrations.Values;
-
         /// <summary>Adds the mod, or replaces its earlier registration.</summary>
         public static void Register(string guid, string name, ConfigFile config, ModSettingsModOptions options = null)
         {
