@@ -48,7 +48,7 @@ internal static partial class WorldwrightGenerator
 
         if (IsForest(current.Id) && influence > 0.90f && humidity > 0.86f && detail > 0.70f && pass > 0.19f)
         {
-            return biomes.Forest;
+            return biomes.ForestDeep;
         }
 
         return influence > 0.82f && humidity > 0.78f && detail > 0.62f && pass > 0.16f ? biomes.Forest : biomes.ForestLight;

@@ -137,8 +137,8 @@ internal static class CreateWorldWindowPatch
 
     /// <summary>
     /// Moves the create-menu panel into a two-column grid with the hidden advanced panel in column
-    /// 1. If the panel isn't a direct child of MainPanel, the state is returned unregistered and
-    /// nothing is moved.
+    /// 1. If the panel isn't a direct child of MainPanel, nothing is moved and the state is returned
+    /// unregistered, with the panel itself as the advanced panel.
     /// </summary>
     private static LayoutState TryWrapCreateMenuPanel(CreateWorldWindow window, CandideVerticalStackPanel panel)
     {
@@ -170,7 +170,7 @@ internal static class CreateWorldWindowPatch
         LayoutState state = new(window, layout, advancedPanel, panel);
 
         if (!window.MainPanel.RemoveChild(panel))
-            return state;
+            return new LayoutState(window, layout, panel, panel);
 
         panel.Margin = new CandideThickness(0);
         panel.GridColumn = 0;
