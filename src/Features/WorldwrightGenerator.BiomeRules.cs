@@ -43,7 +43,7 @@ internal static partial class WorldwrightGenerator
                 BuildMap(generator, profile.Mountains, 0.050f, 32, 180, id => IsMountain(id), queue),
                 BuildMap(generator, profile.Forest, 0.070f, 48, 230, id => IsForest(id), queue),
                 BuildMap(generator, profile.Desert, 0.075f, 48, 240, id => IsDesert(id), queue),
-                BuildMap(generator, profile.Volcanic, 0.080f, 48, 240, id => IsVolcanicEdge(id), queue),
+                BuildMap(generator, profile.Volcanic, 0.080f, 48, 240, id => IsVolcanic(id), queue),
                 BuildMap(generator, profile.Swamp, 0.060f, 42, 220, id => id == Swamp, queue));
         }
 
@@ -172,7 +172,7 @@ internal static partial class WorldwrightGenerator
 
     private static bool IsSoftWater(string id) => id == WorldwrightGenerator.Lake || id == WorldwrightGenerator.LakeSmall || id == WorldwrightGenerator.LakeIsland || id == WorldwrightGenerator.River;
 
-    private static bool IsVolcanicEdge(string id) => id == WorldwrightGenerator.Volcanic || id == WorldwrightGenerator.VolcanicCenter || id == WorldwrightGenerator.VolcanicEdge
+    private static bool IsVolcanic(string id) => id == WorldwrightGenerator.Volcanic || id == WorldwrightGenerator.VolcanicCenter || id == WorldwrightGenerator.VolcanicEdge
         || id == WorldwrightGenerator.VolcanicTendril || id == WorldwrightGenerator.VolcanicTendrilDesert || id == WorldwrightGenerator.VolcanicTendrilVolcano;
 
     /// <summary>
@@ -253,8 +253,8 @@ internal static partial class WorldwrightGenerator
         var width = 0.09f + detail * 0.065f;
         // Highest at 56% of maxReach; at the centre end and the outer end it drops to 0, so spokes
         // taper at both ends.
-        var exclusive = 1f - Math.Abs(distance / maxReach - 0.56f) / 0.56f;
-        var sectorScore = Clamp01((width - wrappedDistance) / width) * Clamp01(exclusive);
+        var radialTaper = 1f - Math.Abs(distance / maxReach - 0.56f) / 0.56f;
+        var sectorScore = Clamp01((width - wrappedDistance) / width) * Clamp01(radialTaper);
         return sectorScore * (0.86f + heat * 0.14f);
     }
 

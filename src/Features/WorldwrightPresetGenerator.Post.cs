@@ -128,7 +128,7 @@ internal static partial class WorldwrightGenerator
                 : NaturalFallback(biomes, profile, humidity, heat);
         }
 
-        if (CanReduce(profile.Volcanic, detail) && IsVolcanicEdge(currentId)
+        if (CanReduce(profile.Volcanic, detail) && IsVolcanic(currentId)
             && !KeepsKeyBiomeCenter(profile, profile.Volcanic, volcanicCenterTile, x, y, generator.Width * 0.09f))
         {
             return profile.Preset == Configuration.ConfigManager.WorldPreset.WaterWorld
@@ -389,7 +389,7 @@ internal static partial class WorldwrightGenerator
 
     private static BiomeData ChooseVolcanicTendrilBiome(Biomes biomes, BiomeData current)
     {
-        if (IsVolcanicEdge(current.Id))
+        if (IsVolcanic(current.Id))
         {
             return biomes.VolcanicTendrilVolcano;
         }

@@ -50,7 +50,7 @@ internal static partial class WorldwrightGenerator
             {
                 desert++;
             }
-            else if (IsVolcanicEdge(id) || id == VolcanicCenter)
+            else if (IsVolcanic(id) || id == VolcanicCenter)
             {
                 volcanic++;
             }

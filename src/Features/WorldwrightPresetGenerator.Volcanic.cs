@@ -28,7 +28,7 @@ internal static partial class WorldwrightGenerator
 
         if (CanAdd(profile.Volcanic, 0.72f, tendrilScore))
         {
-            return IsVolcanicEdge(current.Id) ? biomes.VolcanicTendrilVolcano : ChooseVolcanicTendrilBiome(biomes, current);
+            return IsVolcanic(current.Id) ? biomes.VolcanicTendrilVolcano : ChooseVolcanicTendrilBiome(biomes, current);
         }
 
         if (CanAdd(profile.Volcanic, 0.58f, volcanoScore) || CanAdd(profile.Volcanic, 0.58f, tendrilScore))
