@@ -8,5 +8,5 @@ namespace Worldwright;
 internal static class I18n
 {
     public static readonly RomesteadLocalizer L =
-        RomesteadLocalization.For("IxtaVex.Romestead.Worldwright");
+        RomesteadLocalization.For(PluginInfo.PLUGIN_GUID);
 }

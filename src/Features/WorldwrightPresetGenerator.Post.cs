@@ -240,7 +240,7 @@ internal static partial class WorldwrightGenerator
             return;
         }
 
-        var strength = Clamp01((amount - 1f) / Math.Max(0.001f, 1f));
+        var strength = Clamp01(amount - 1f);
         var threshold = 0.58f - strength * 0.34f;
         var score = influence * (0.78f + strength * 0.18f) + selector * 0.24f;
         if (score <= threshold)
